@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Independentsoft.Exchange;
 
- namespace ZalvoRa
+namespace ZalvoRa.Services
 {
     public static class Helper
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -63,12 +64,14 @@ namespace MSSQLLoader
     }
 
     /// <summary>
-    /// gets the download for sql server express for x86
+    /// gets the download for sql server express; the appSetting DownloadUrl when it is not empty
     /// </summary>
     /// <returns></returns>
     public static String GetDownloadURL()
     {
-      String url = String.Empty;
+      String url = ConfigurationManager.AppSettings["DownloadUrl"];
+      if (!String.IsNullOrEmpty(url))
+        return url;
       switch (GetRegion())
       {
         case SQLLanguages.DE:

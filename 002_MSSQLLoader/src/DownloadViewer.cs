@@ -387,7 +387,7 @@ namespace MSSQLLoader
 
 		private void checkFailState()
 		{
-			if (Loader.State != FailState.None)
+			if (Loader.State != FailState.InstallationComplete)
 			{
 				this.wizardDownload.NextTo(wizardPageFinish);
 
@@ -403,19 +403,19 @@ namespace MSSQLLoader
 						msgResourceName = Properties.Resources.InstallResultInstallationFailed;
 						break;
 
-					case FailState.DatabaseCreateFailed:
+					case FailState.CreateDatabaseFailed:
 						msgResourceName = Properties.Resources.InstallResultDatabaseCreateFailed;
 						break;
 
-					case FailState.UserCreateFailed:
+					case FailState.CreateUserFaild:
 						msgResourceName = Properties.Resources.InstallResultUserCreateFailed;
 						break;
 
-					case FailState.WrongParam:
+					case FailState.WrongParameter:
 						msgResourceName = Properties.Resources.InstallResultWrongParam;
 						break;
 
-					case FailState.UninstallFailed:
+					case FailState.UninstalationFailed:
 						msgResourceName = Properties.Resources.InstallResultUninstallFailed;
 						break;
 				}

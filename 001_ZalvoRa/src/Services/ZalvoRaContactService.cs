@@ -1,4 +1,3 @@
-using ZalvoRa.Misc;
 using ZalvoRa.ServiceResults;
 using Independentsoft.Exchange;
 using System;
