@@ -29,6 +29,7 @@ namespace MSSQLLoader
     private readonly Boolean m_SupportsProgress;
 
     private Thread m_Thread;
+    private WebRequest m_Request;
     private SynchronizationContext m_Context;
     private Exception m_Error;
     private volatile Boolean m_StopRequested;
@@ -121,13 +122,16 @@ namespace MSSQLLoader
     }
 
     /// <summary>
-    /// stops the download and waits for it; the unfinished file is always deleted
+    /// stops the download, also one waiting for data, and waits for it; the unfinished file is
+    /// always deleted
     /// </summary>
     /// <param name="pDeleteCompletedFiles">true: the files already downloaded are deleted too</param>
     public void Stop(Boolean pDeleteCompletedFiles)
     {
       m_StopRequested = true;
       Resume();
+      if (m_Request != null)
+        m_Request.Abort();
       if (m_Thread != null)
         m_Thread.Join();
       if (pDeleteCompletedFiles)
@@ -146,7 +150,8 @@ namespace MSSQLLoader
         foreach (FileInfo file in Files)
         {
           current = Path.Combine(LocalDirectory, file.Name);
-          using (WebResponse response = WebRequest.Create(file.Path).GetResponse())
+          m_Request = WebRequest.Create(file.Path);
+          using (WebResponse response = m_Request.GetResponse())
           using (Stream input = response.GetResponseStream())
           using (FileStream output = new FileStream(current, FileMode.Create, FileAccess.Write))
           {
@@ -174,7 +179,8 @@ namespace MSSQLLoader
       }
       catch (Exception e)
       {
-        m_Error = e;
+        if (!m_StopRequested)
+          m_Error = e;
       }
       finally
       {
