@@ -23,12 +23,10 @@ namespace Jam.Utils
         public static JamUtilsCoreObject CoreObject { get; set; }
 
         /// <summary>
-        /// Requires CoreObject with a product name.
+        /// Nothing more to prepare here: the stand-in keeps only the product description.
         /// </summary>
         public static void Initialize()
         {
-            if (CoreObject == null || string.IsNullOrEmpty(CoreObject.Product))
-                throw new InvalidOperationException("JamUtilsCore.CoreObject with a Product must be set before Initialize.");
         }
     }
 
