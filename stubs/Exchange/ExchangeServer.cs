@@ -134,7 +134,7 @@ namespace StandIn
             public Message GetMessage(ItemId itemId)
             {
                 var message = (Message)Find(itemId).Copy();
-                message.MimeContent = new Independentsoft.Exchange.MimeContent(message.Eml ?? Compose(message).ToString());
+                message.MimeContent = new Independentsoft.Exchange.MimeContent(message.Eml ?? ToEml(Compose(message)));
                 return message;
             }
 
@@ -177,8 +177,18 @@ namespace StandIn
                 BccRecipients = mime.Bcc.Mailboxes.Select(ToMailbox).ToList(),
                 InternetMessageHeaders = mime.Headers.Select(h => new InternetMessageHeader(h.Field, h.Value)).ToList(),
                 Attachments = mime.Attachments.OfType<MimePart>().Select(ToAttachment).ToList(),
-                Eml = mime.ToString()
+                Eml = ToEml(mime)
             };
+
+            /// <summary>
+            /// The message as EML text, decoded as UTF-8 like every reader of it.
+            /// </summary>
+            private static string ToEml(MimeMessage mime)
+            {
+                var eml = new MemoryStream();
+                mime.WriteTo(eml);
+                return Encoding.UTF8.GetString(eml.ToArray());
+            }
 
             private Item Store(StandardFolder folder, Item item)
             {

@@ -238,14 +238,15 @@ namespace ZalvoRa.Tests
         {
             var anna = SignIn<ZalvoRaMailService>("anna");
             anna.SendMail("Mail one", "First", new[] { Address("bernd") });
-            anna.SendMail("Mail two", "Second", new[] { Address("bernd") });
+            anna.SendMail("Mail two für", "Second ±2 °C", new[] { Address("bernd") });
             var bernd = SignIn<ZalvoRaMailService>("bernd");
             var first = bernd.GetAllInboxItems()[0];
             bernd.GetMessagesBySubject("two");
             var byIndex = bernd.GetMessageAsEmlStringByIndex(0);
-            Assert.Contains("Subject: Mail two", byIndex);
+            var parsed = MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(byIndex)));
+            Assert.Equal("Mail two für", parsed.Subject);
             Assert.Contains("From: Anna Berg <" + Address("anna") + ">", byIndex);
-            Assert.Contains("Second", byIndex);
+            Assert.Equal("Second ±2 °C", parsed.TextBody.TrimEnd());
             Assert.Contains("Subject: Mail one", bernd.GetMessageAsEmlStringByMessage(first));
         }
 
