@@ -89,6 +89,16 @@ namespace Microsoft.SqlServer.Management.Smo
             return parent.Elements(kind).FirstOrDefault(e => string.Equals((string)e.Attribute("name"), name, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// Adds a child of the given kind with that name and the attributes; throws if one exists.
+        /// </summary>
+        internal static void Add(XElement parent, string kind, string name, params XAttribute[] attributes)
+        {
+            if (Find(parent, kind, name) != null)
+                throw new InvalidOperationException("The " + kind + " '" + name + "' already exists.");
+            parent.Add(new XElement(kind, new XAttribute("name", name), attributes));
+        }
+
         internal static XElement Required(XElement parent, string kind, string name)
         {
             XElement element = Find(parent, kind, name);

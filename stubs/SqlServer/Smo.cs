@@ -137,12 +137,7 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public void Create()
         {
-            m_Server.Change(instance =>
-            {
-                if (InstanceStore.Find(instance, "database", Name) != null)
-                    throw new InvalidOperationException("The database '" + Name + "' already exists.");
-                instance.Add(new XElement("database", new XAttribute("name", Name)));
-            });
+            m_Server.Change(instance => InstanceStore.Add(instance, "database", Name));
         }
     }
 
@@ -172,13 +167,8 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public void Create(string password)
         {
-            m_Server.Change(instance =>
-            {
-                if (InstanceStore.Find(instance, "login", Name) != null)
-                    throw new InvalidOperationException("The login '" + Name + "' already exists.");
-                instance.Add(new XElement("login", new XAttribute("name", Name), new XAttribute("password", password),
-                    new XAttribute("defaultDatabase", DefaultDatabase)));
-            });
+            m_Server.Change(instance => InstanceStore.Add(instance, "login", Name, new XAttribute("password", password),
+                new XAttribute("defaultDatabase", DefaultDatabase)));
         }
 
         public void Drop()
@@ -230,13 +220,11 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public void Create()
         {
+            // A missing login throws before the instance is saved, so no user is left without one.
             m_Database.Parent.Change(instance =>
             {
-                XElement database = InstanceStore.Required(instance, "database", m_Database.Name);
-                if (InstanceStore.Find(database, "user", Name) != null)
-                    throw new InvalidOperationException("The user '" + Name + "' already exists.");
+                InstanceStore.Add(InstanceStore.Required(instance, "database", m_Database.Name), "user", Name, new XAttribute("login", Login ?? Name));
                 InstanceStore.Required(instance, "login", Login ?? Name);
-                database.Add(new XElement("user", new XAttribute("name", Name), new XAttribute("login", Login ?? Name)));
             });
         }
 
@@ -277,12 +265,7 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public void Create()
         {
-            m_Server.Change(instance =>
-            {
-                if (InstanceStore.Find(instance, "credential", Name) != null)
-                    throw new InvalidOperationException("The credential '" + Name + "' already exists.");
-                instance.Add(new XElement("credential", new XAttribute("name", Name), new XAttribute("identity", Identity ?? "")));
-            });
+            m_Server.Change(instance => InstanceStore.Add(instance, "credential", Name, new XAttribute("identity", Identity ?? "")));
         }
 
         public void Drop()
