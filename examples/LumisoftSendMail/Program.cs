@@ -3,12 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using Jam.Security.Cryptography;
 using LumisoftSendMail;
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using ZalvoRa.ServiceResults;
 
 namespace LumisoftSendMailExample
@@ -17,8 +11,8 @@ namespace LumisoftSendMailExample
     {
         static void Main()
         {
-            X509Certificate2 smime = MakeCertificate("CN=Example S/MIME", KeyPurposeID.id_kp_emailProtection);
-            X509Certificate2 plain = MakeCertificate("CN=Example TLS server", KeyPurposeID.id_kp_serverAuth);
+            X509Certificate2 smime = SelfSignedCertificate.Make("CN=Example S/MIME", KeyPurposeID.id_kp_emailProtection);
+            X509Certificate2 plain = SelfSignedCertificate.Make("CN=Example TLS server", KeyPurposeID.id_kp_serverAuth);
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Add(smime);
@@ -46,23 +40,6 @@ namespace LumisoftSendMailExample
         {
             Console.WriteLine(what + ": " + (cert == null ? "null"
                 : ((X509Certificate2)cert).Subject + ", serial " + cert.SerialNumber + ", S/MIME " + cert.SmimeSupported));
-        }
-
-        // A self-signed certificate whose enhanced key usage holds the one given purpose.
-        static X509Certificate2 MakeCertificate(string subject, KeyPurposeID purpose)
-        {
-            RsaKeyPairGenerator keys = new RsaKeyPairGenerator();
-            keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(new BigInteger(1, Guid.NewGuid().ToByteArray()));
-            gen.SetIssuerDN(new X509Name(subject));
-            gen.SetSubjectDN(new X509Name(subject));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddDays(30));
-            gen.SetPublicKey(pair.Public);
-            gen.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(purpose));
-            return new X509Certificate2(gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private)).GetEncoded());
         }
     }
 }

@@ -1,13 +1,8 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using LumisoftSendMail;
+using LumisoftSendMailExample;
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Xunit;
 
 namespace LumisoftSendMail.Tests
@@ -16,8 +11,8 @@ namespace LumisoftSendMail.Tests
     public class SmimeCertManagerTests : IDisposable
     {
         private readonly int m_CountBefore = new SmimeCertManager().GetCertCunt();
-        private readonly X509Certificate2 m_Smime = MakeCertificate(KeyPurposeID.id_kp_emailProtection);
-        private readonly X509Certificate2 m_Plain = MakeCertificate(KeyPurposeID.id_kp_serverAuth);
+        private readonly X509Certificate2 m_Smime = SelfSignedCertificate.Make("CN=LumisoftSendMail.Tests", KeyPurposeID.id_kp_emailProtection);
+        private readonly X509Certificate2 m_Plain = SelfSignedCertificate.Make("CN=LumisoftSendMail.Tests", KeyPurposeID.id_kp_serverAuth);
 
         public SmimeCertManagerTests()
         {
@@ -60,25 +55,6 @@ namespace LumisoftSendMail.Tests
             store.Open(OpenFlags.ReadWrite);
             change(store);
             store.Close();
-        }
-
-        // Self-signed, with a serial that holds hex letters (0x7A...), so that case matters.
-        private static X509Certificate2 MakeCertificate(KeyPurposeID purpose)
-        {
-            RsaKeyPairGenerator keys = new RsaKeyPairGenerator();
-            keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
-            byte[] serial = Guid.NewGuid().ToByteArray();
-            serial[0] = 0x7A;
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(new BigInteger(1, serial));
-            gen.SetIssuerDN(new X509Name("CN=LumisoftSendMail.Tests"));
-            gen.SetSubjectDN(new X509Name("CN=LumisoftSendMail.Tests"));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            gen.SetPublicKey(pair.Public);
-            gen.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(purpose));
-            return new X509Certificate2(gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private)).GetEncoded());
         }
     }
 }
