@@ -73,8 +73,8 @@ namespace StandIn
             public FindItemResponse FindItem(StandardFolder folder, Restriction restriction, IndexedPageView view)
             {
                 var all = Folders[folder].Where(i => restriction == null || restriction.Matches(i)).ToList();
-                var offset = view?.Offset ?? 0;
-                var page = all.Skip(offset).Take(view?.MaxEntriesReturned ?? all.Count).ToList();
+                var offset = view.Offset;
+                var page = all.Skip(offset).Take(view.MaxEntriesReturned).ToList();
                 return new FindItemResponse { Items = page.Select(i => i.Copy()).ToList(), IndexedPagingOffset = offset + page.Count, TotalItemsInView = all.Count };
             }
 

@@ -28,7 +28,6 @@ namespace Independentsoft.Exchange
         public FindFolderResponse FindFolder(StandardFolder parent) => Box.FindFolder(parent);
         public FindItemResponse FindItem(StandardFolder folder, IndexedPageView view) => Box.FindItem(folder, null, view);
         // The stand-in returns every property whatever paths are asked for.
-        public FindItemResponse FindItem(StandardFolder folder, IList<PropertyPath> paths, Restriction restriction) => Box.FindItem(folder, restriction, null);
         public FindItemResponse FindItem(StandardFolder folder, IList<PropertyPath> paths, Restriction restriction, IndexedPageView view) => Box.FindItem(folder, restriction, view);
         public ResolveNamesResponse ResolveNames(string name) => Box.ResolveNames(name);
         public ItemId CreateItem(Item item) => Box.CreateItem(item);
@@ -163,7 +162,6 @@ namespace Independentsoft.Exchange
     public class MessagePropertyPath : ItemPropertyPath
     {
         public static readonly PropertyPath ReceivedTime = new PropertyPath("ReceivedTime"), IsRead = new PropertyPath("IsRead");
-        public static new readonly PropertyPath[] AllPropertyPaths = { Subject, HasAttachments, ReceivedTime, IsRead };
     }
 
     public abstract class Restriction

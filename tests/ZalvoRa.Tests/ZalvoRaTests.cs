@@ -43,6 +43,9 @@ namespace ZalvoRa.Tests
             Assert.Equal(ServiceState.ServiceInitializedSuccesfully, service.InitializeService().EwsServiceState);
             Assert.Equal(UserInformationState.CredentialsAreValid, service.CheckUserCredentials().EwsUserInformationState);
             Assert.Equal(ServiceState.ServiceDisconnected, service.DisconnectService().EwsServiceState);
+            // The next read of EwsService signs in again.
+            Assert.NotNull(service.EwsService);
+            Assert.True(service.IsInitialized);
             SignIn<ZalvoRaService>("bernd");
         }
 
@@ -100,7 +103,7 @@ namespace ZalvoRa.Tests
             var service = new ZalvoRaService();
             Assert.Equal(new[] { "anna@zalvora.test", "bernd@zalvora.test", "clara@zalvora.test" }, service.AdMailboxes.OrderBy(m => m));
             service.ResetAdMailboxes();
-            Assert.Empty(service.AdMailboxes);
+            Assert.Equal(3, service.AdMailboxes.Count);
         }
 
         [Fact]
@@ -113,6 +116,10 @@ namespace ZalvoRa.Tests
             Assert.Equal("Anna Berg", received.Sender.Name);
             Assert.Equal("Plain text", received.Body.Text.Trim());
             Assert.Equal(new[] { "Hello" }, Inbox("bernd"));
+            // After a disconnect nothing is sent, and the earlier success is not reported again.
+            anna.DisconnectService();
+            anna.SendMail("Again", "Plain text", new[] { Address("bernd") });
+            Assert.Equal(SendState.MailCouldNotBeSent, anna.CurrentServiceResult.EwsSendState);
         }
 
         [Fact]

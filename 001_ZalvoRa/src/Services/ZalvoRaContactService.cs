@@ -146,15 +146,12 @@ namespace ZalvoRa.Services
 
                 EwsService.CreateItem(tempContact);
             }
-            catch (Independentsoft.Exchange.ServiceRequestException tempRquestException)
+            catch (Independentsoft.Exchange.ServiceRequestException)
             {
-                // Only ErrorIrresolvableConflict is reported as ContactCreationFailed. Any other
-                // ServiceRequestException falls through to the success state below.
-                if (tempRquestException.ResponseCode == Independentsoft.Exchange.ResponseCode.ErrorIrresolvableConflict.ToString())
-                {
-                    CurrentServiceResult.EwsContactState = ZalvoRa.ServiceResults.ContactState.ContactCreationFailed;
-                    return CurrentServiceResult;
-                }
+                // Every ServiceRequestException, ErrorIrresolvableConflict among them, is reported
+                // as ContactCreationFailed.
+                CurrentServiceResult.EwsContactState = ZalvoRa.ServiceResults.ContactState.ContactCreationFailed;
+                return CurrentServiceResult;
             }
             // The same CurrentServiceResult instance is reused across calls, and only its contact
             // state is overwritten here.

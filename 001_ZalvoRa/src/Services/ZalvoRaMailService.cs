@@ -18,15 +18,15 @@ namespace ZalvoRa.Services
   public class ZalvoRaMailService : ZalvoRaService, IZalvoRaMailService
   {
     /// <summary>
-    /// Shared by all send methods; a state left by an earlier call stays in place when a later call
-    /// sets nothing, so callers should read it right after each send.
+    /// Shared by all send methods; each send first sets MailCouldNotBeSent, so a failed or skipped
+    /// send never shows the state of an earlier one.
     /// </summary>
     private ServiceResults.EwsMailServiceResult m_CurrentServiceResult;
 
     public ServiceResults.EwsMailServiceResult CurrentServiceResult
     {
-      // Created on first use and then reused, so the states set by every send accumulate across
-      // calls on one instance until the property is replaced.
+      // Created on first use and then reused by every send on one instance until the property is
+      // replaced.
       get { return m_CurrentServiceResult ?? (m_CurrentServiceResult = new ServiceResults.EwsMailServiceResult()); }
       set { m_CurrentServiceResult = value; }
     }
@@ -46,6 +46,7 @@ namespace ZalvoRa.Services
       Message messageToSend;
 
       ItemInfoResponse sendResponse = null;
+      CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailCouldNotBeSent;
 
       if (IsInitialized)
       {
@@ -64,15 +65,17 @@ namespace ZalvoRa.Services
 
           sendResponse = EwsService.Send(messageToSend);
         }
-        catch (WebException)
+        catch (WebException ex)
         {
-          // Every WebException is reported as not authorized, whatever its actual cause.
-          CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
+          // Only an HTTP error answer, such as 401, is reported as not authorized; a timeout or an
+          // unreachable server leaves the service state as it was.
+          if (ex.Status == WebExceptionStatus.ProtocolError)
+            CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
         }
         catch (ServiceRequestException ex)
         {
-          // Only the invalid-recipients code is mapped; any other service error leaves the send
-          // state untouched.
+          // Only the invalid-recipients code is mapped; any other service error leaves
+          // MailCouldNotBeSent.
           if (ex.ResponseCode == ResponseCode.ErrorInvalidRecipients.ToString())
           {
             CurrentServiceResult.EwsSendState = ServiceResults.SendState.InvalidRecipient;
@@ -82,8 +85,7 @@ namespace ZalvoRa.Services
 
       if (sendResponse != null)
       {
-        // Only Success and Error are mapped; any other response class leaves the send state as an
-        // earlier call left it.
+        // Only Success and Error are mapped; any other response class leaves MailCouldNotBeSent.
         if (sendResponse.ResponseClass == ResponseClass.Success)
           CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailSentSuccessfully;
         if (sendResponse.ResponseClass == ResponseClass.Error)
@@ -105,6 +107,7 @@ namespace ZalvoRa.Services
     public ServiceResults.EwsServiceResult SendMailFromEwsMessage(string pExchangeUrl, IZalvoRaMailMessage pMessage)
     {
       ItemInfoResponse sendResponse = null;
+      CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailCouldNotBeSent;
 
       if (IsInitialized)
       {
@@ -114,9 +117,10 @@ namespace ZalvoRa.Services
           // IZalvoRaMailService message implementation throws InvalidCastException here.
           sendResponse = EwsService.Send((Message)pMessage);
         }
-        catch (WebException)
+        catch (WebException ex)
         {
-          CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
+          if (ex.Status == WebExceptionStatus.ProtocolError)
+            CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
         }
         catch (ServiceRequestException ex)
         {
@@ -144,6 +148,7 @@ namespace ZalvoRa.Services
 
       var eml = new MimeContent(pEmlString);
       var message = new Message(eml);
+      CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailCouldNotBeSent;
 
       if (IsInitialized)
       {
@@ -151,9 +156,10 @@ namespace ZalvoRa.Services
         {
           sendResponse = EwsService.Send(message);
         }
-        catch (WebException)
+        catch (WebException ex)
         {
-          CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
+          if (ex.Status == WebExceptionStatus.ProtocolError)
+            CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
         }
         catch (ServiceRequestException ex)
         {
@@ -179,6 +185,7 @@ namespace ZalvoRa.Services
     {
       var messageToSend = new Message();
       ItemInfoResponse sendResponse = null;
+      CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailCouldNotBeSent;
 
       if (IsInitialized)
       {
@@ -210,9 +217,10 @@ namespace ZalvoRa.Services
 
           sendResponse = EwsService.Send(messageToSend);
         }
-        catch (WebException)
+        catch (WebException ex)
         {
-          CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
+          if (ex.Status == WebExceptionStatus.ProtocolError)
+            CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
         }
         catch (ServiceRequestException ex)
         {
@@ -224,8 +232,8 @@ namespace ZalvoRa.Services
       }
       else
       {
-        // Only the file and attachment senders report the not-initialized state; the other senders
-        // return the result unchanged when not initialized.
+        // Only the file and attachment senders report the not-initialized service state; the other
+        // senders report it through MailCouldNotBeSent alone.
         CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotInitialized;
       }
 
@@ -247,6 +255,7 @@ namespace ZalvoRa.Services
       FileAttachment attachmentFile;
       AttachmentId newAttachment;
       ItemInfoResponse sendResponse = null;
+      CurrentServiceResult.EwsSendState = ServiceResults.SendState.MailCouldNotBeSent;
 
       if (IsInitialized)
       {
@@ -274,9 +283,10 @@ namespace ZalvoRa.Services
 
           sendResponse = EwsService.Send(itemId);
         }
-        catch (WebException)
+        catch (WebException ex)
         {
-          CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
+          if (ex.Status == WebExceptionStatus.ProtocolError)
+            CurrentServiceResult.EwsServiceState = ServiceResults.ServiceState.ServiceNotAuthorized;
         }
         catch (ServiceRequestException ex)
         {
@@ -321,9 +331,8 @@ namespace ZalvoRa.Services
     public int GetItemCountInFolder(StandardFolder pFolder)
     {
       GetAllMessagesInFolder(pFolder);
-      // The flag is left false after the count is taken, unlike the other queries that reset it to
-      // true.
-      IsLastOperationFinished = false;
+      // The flag stays true once the count is taken, as after the other queries.
+      IsLastOperationFinished = true;
 
       return LastReceivedMessages.Count;
     }
@@ -436,9 +445,7 @@ namespace ZalvoRa.Services
     {
       IsLastOperationFinished = false;
       var restriction = new IsEqualTo(ItemPropertyPath.HasAttachments, true);
-      // This query calls FindItem directly instead of the paging helper, so it returns only what
-      // one FindItem call yields.
-      LastReceivedMessages = EwsService.FindItem(StandardFolder.Inbox, MessagePropertyPath.AllPropertyPaths, restriction).Items.OfType<Message>().ToList();
+      LastReceivedMessages = helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;

@@ -277,9 +277,9 @@ namespace ZalvoRa.Services
         /// </summary>
         public EwsServiceResult DisconnectService()
         {
-            // After this the next EwsService read runs InitializeService again, but IsInitialized
-            // is left unchanged.
+            // After this the next EwsService read runs InitializeService again.
             EwsService = null;
+            IsInitialized = false;
             CurrentServiceResult.EwsServiceState = ServiceState.ServiceDisconnected;
 
             return CurrentServiceResult;
@@ -350,9 +350,9 @@ namespace ZalvoRa.Services
 
         public void ResetAdMailboxes()
         {
-            // Reading AdMailboxes first can query the directory only to clear the result;
-            // afterwards it stays empty rather than loading again.
-            AdMailboxes.Clear();
+            // The cached collection is dropped, so the next read of AdMailboxes queries the
+            // directory again.
+            AdMailboxes = null;
         }
 
         public void ResetLastOperationState()
