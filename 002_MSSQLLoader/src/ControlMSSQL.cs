@@ -29,6 +29,8 @@ namespace MSSQLLoader
 
 		private ServiceController m_Sc;
 
+		private static readonly TimeSpan cServiceTimeout = TimeSpan.FromSeconds(30);
+
 		public string SqlInstanzFullName { get; private set; }
 		
 		public ControlMSSQL(string pInstanzName)
@@ -89,9 +91,9 @@ namespace MSSQLLoader
 		private void StartSQLInstanceServiceAndGetInstanceNameList()
 		{
 			StartService(m_SQLInstanzServiceName);
-			m_ServerList = new ArrayList(GetInstanceName());
+			m_ServerList = GetInstanceName();
 			// Dient nur als Fallback
-			if (m_ServerList.Equals(null))
+			if (m_ServerList == null)
 				m_ServerList = new ArrayList(GetInstanceName());
 		}
 
@@ -130,16 +132,25 @@ namespace MSSQLLoader
 		}
 
 		/// <summary>
-		/// Only a stopped or stop-pending service is started, and Start does not wait for the
-		/// Running state.
+		/// Only a stopped or stop-pending service is started: a stop-pending one is first awaited
+		/// until it has stopped, and the start is awaited until the service runs. The controller is
+		/// closed on every path.
 		/// </summary>
 		private void StartOrCloseServiceController(string pService)
 		{
 			m_Sc = new ServiceController(pService);
-			if (m_Sc.Status.Equals(ServiceControllerStatus.Stopped) || m_Sc.Status.Equals(ServiceControllerStatus.StopPending))
+			try
 			{
-				m_Sc.Start();
-				m_Sc.Refresh();
+				if (m_Sc.Status.Equals(ServiceControllerStatus.Stopped) || m_Sc.Status.Equals(ServiceControllerStatus.StopPending))
+				{
+					m_Sc.WaitForStatus(ServiceControllerStatus.Stopped, cServiceTimeout);
+					m_Sc.Start();
+					m_Sc.WaitForStatus(ServiceControllerStatus.Running, cServiceTimeout);
+					m_Sc.Refresh();
+				}
+			}
+			finally
+			{
 				m_Sc.Close();
 			}
 		}

@@ -103,6 +103,7 @@ namespace MSSQLLoader
       process.StartInfo.RedirectStandardOutput = true;
       process.Start();
       process.WaitForExit(30000);
+      process.Close();
     }
   }
 }

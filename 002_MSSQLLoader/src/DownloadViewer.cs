@@ -200,7 +200,8 @@ namespace MSSQLLoader
 				FileDownloader.ProgressChangedData -= new MSSQLLoaderProgressChangedEventHandler(this.DownloaderProgressChanged);
 
 				checkFailState();
-				this.wizardDownload.NextTo(this.wizardPageLicence);
+				if (Loader.State == FailState.InstallationComplete)
+					this.wizardDownload.NextTo(this.wizardPageLicence);
 			}
 		}
 
@@ -210,7 +211,7 @@ namespace MSSQLLoader
 
 			if (pDuration >= 60)
 			{
-				return ((int)(pDuration / 60)) + " min " + (pDuration % 60) + " sec";
+				return ((int)(pDuration / 60)) + " min " + ((int)(pDuration % 60)) + " sec";
 			}
 			else
 			{
@@ -468,6 +469,9 @@ namespace MSSQLLoader
 			{
 				components.Dispose();
 			}
+			// The progress events are static, so the form's handlers are removed when it goes.
+			FileDownloader.ProgressChangedData -= new MSSQLLoaderProgressChangedEventHandler(this.InstallerProgressChanges);
+			FileDownloader.ProgressChangedData -= new MSSQLLoaderProgressChangedEventHandler(this.DownloaderProgressChanged);
 			base.Dispose(disposing);
 		}
 

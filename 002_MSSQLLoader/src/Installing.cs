@@ -69,6 +69,7 @@ namespace MSSQLLoader
 			FileDownloader.OnProgressChanged(this, new MSSQLLoaderProgressChangedEventArgs(MSSQLLoaderState.Installing));
 			m_Proc = System.Diagnostics.Process.Start(StartNewProzess());
 			m_Proc.WaitForExit();
+			m_Proc.Close();
 
 			//Dem User mitteilen, dass die Firewall angepasst wird
 			FileDownloader.OnProgressChanged(this, new MSSQLLoaderProgressChangedEventArgs(MSSQLLoaderState.Firewall));
@@ -254,11 +255,12 @@ namespace MSSQLLoader
 		}
 
 		/// <summary>
-		/// Kills the setup process started by StartInstall.
+		/// Kills the setup process started by StartInstall; before it has started there is nothing to kill.
 		/// </summary>
 		public void Stop()
 		{
-			m_Proc.Kill();
+			if (m_Proc != null)
+				m_Proc.Kill();
 		}
 	}
 }

@@ -58,6 +58,7 @@ namespace MSSQLLoader
     {
       Install = pInstall;
       Downloader = pDownloader;
+      m_DoInstall = true;
     }
 
     /// <summary>
@@ -87,7 +88,9 @@ namespace MSSQLLoader
       }
       else if (pArgs.State == MSSQLLoaderState.Fail)
       {
-        State = FailState.InstalationFailed;
+        // a specific state set by the sender before Fail (database, login, uninstall) is kept
+        if (State == FailState.InstallationComplete)
+          State = FailState.InstalationFailed;
         FileDownloader.ProgressChangedData -= ProgressChanged;
       }
     }
@@ -139,7 +142,6 @@ namespace MSSQLLoader
       catch (Exception)
       {
         State = FailState.DownloadFailed;
-        throw;
       }
     }
 
@@ -166,13 +168,19 @@ namespace MSSQLLoader
     private void StartInstall()
     {
       Install.Start(); // start installing process
-      Install.InstallThread.Join();
+      if (Install.InstallThread == null) // no setup file, so no thread
+        State = FailState.DownloadFailed;
+      else
+        Install.InstallThread.Join();
     }
 
     private void StartUninstall()
     {
       Uninstall.Start(); //start uninstalling process
-      Uninstall.UninstallThread.Join();
+      if (Uninstall.UninstallThread == null) // no setup file, so no thread
+        State = FailState.DownloadFailed;
+      else
+        Uninstall.UninstallThread.Join();
     }
 
   }

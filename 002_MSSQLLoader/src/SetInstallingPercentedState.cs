@@ -226,8 +226,8 @@ namespace MSSQLLoader
       if (!taskExists && !taskRunning)
       {
         SetValueAsPercent(95);
+        m_CheckingTimer.Stop();
       }
-      m_CheckingTimer.Stop();
     }
 
     /// <summary>

@@ -78,6 +78,7 @@ namespace MSSQLLoader
             // Blocks this worker thread until setup exits, so the check below sees the final
             // state.
             proc.WaitForExit();
+            proc.Close();
             ControlMSSQL controlMSSQL = new ControlMSSQL(InstanceName);
             // InstallAll here sets State to 0, InstallationComplete. InstallInstace reports Done
             // but leaves State as it was, and any other result is an uninstall failure.
@@ -106,7 +107,7 @@ namespace MSSQLLoader
 
         public void Start()
         {
-            // If the setup program is missing, nothing starts and no state or event is reported.
+            // If the setup program is missing, nothing starts; the loader then reports DownloadFailed.
             if (File.Exists(TargetFile) == false)
             {
                 return;
@@ -117,7 +118,9 @@ namespace MSSQLLoader
 
         public void Stop()
         {
-            proc.Kill();
+            // Nothing to stop before the worker has started the setup.
+            if (proc != null)
+                proc.Kill();
         }
     }
 }

@@ -26,6 +26,12 @@ namespace MSSQLLoaderTests
                 Assert.Equal(3, rules.Length);
                 Assert.Contains("name=MSSQL" + instance + " dir=in action=allow program=", rules[0]);
             }
+            // Without the setup the download is tried; its failure is the exit code, not a crash.
+            using (Sandbox box = new Sandbox(false))
+            {
+                Assert.Equal((int)FailState.DownloadFailed, box.Loader("/Install", "/Instance", box.Name("O"), "/Password", "Pw1!", "/silent"));
+                Assert.DoesNotContain("Unhandled", box.Error);
+            }
         }
 
         [Fact]
@@ -35,6 +41,8 @@ namespace MSSQLLoaderTests
             {
                 string instance = box.Name("U");
                 InstanceStore.CreateInstance(instance, "Pw1!");
+                // Before the setup has started there is nothing to stop.
+                new Loader(instance, true).Uninstall.Stop();
                 Assert.Equal(0, box.Loader("/uninstall", "/INSTANCE", instance, "/silent"));
                 Assert.False(InstanceStore.InstanceExists(instance));
             }

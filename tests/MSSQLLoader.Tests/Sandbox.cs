@@ -19,6 +19,7 @@ namespace MSSQLLoaderTests
         private static readonly string StubsBin = Path.GetFullPath(Path.Combine(Dir, "..", "..", "..", "..", "..", "stubs", "bin"));
         private readonly List<string> m_Names = new List<string>();
         public readonly string Temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mssqlloader-" + Guid.NewGuid().ToString("N"))).FullName;
+        public string Error;
 
         static Sandbox()
         {
@@ -48,24 +49,28 @@ namespace MSSQLLoaderTests
         }
 
         /// <summary>
-        /// Runs the built MSSQLLoader.exe from its folder, with stubs/bin on PATH, and returns
-        /// its exit code.
+        /// Runs the built MSSQLLoader.exe from its folder, with stubs/bin on PATH and a proxy that
+        /// refuses every download, and returns its exit code; Error gets what it wrote to stderr.
         /// </summary>
         public int Loader(params string[] pArgs)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", Quote(Path.Combine(Dir, "MSSQLLoader.exe")) + " " + string.Join(" ", pArgs.Select(Quote)));
             info.UseShellExecute = false;
+            info.RedirectStandardError = true;
+            info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:9";
             info.WorkingDirectory = Dir;
             info.EnvironmentVariables["TMPDIR"] = Temp;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["PATH"] = StubsBin + ":" + Environment.GetEnvironmentVariable("PATH");
             using (Process process = Process.Start(info))
             {
+                System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
                 if (!process.WaitForExit(60000))
                 {
                     process.Kill();
                     throw new TimeoutException("MSSQLLoader.exe did not end");
                 }
+                Error = error.Result;
                 return process.ExitCode;
             }
         }
