@@ -25,6 +25,7 @@ namespace ManageMSSQLDatabase
             // then null.
             rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
             instances = (string[])rkey.GetValue("InstalledInstances");
+            rkey.Close();
             if (instances.Length > 0)
             {
                 foreach (String element in instances)
@@ -60,9 +61,8 @@ namespace ManageMSSQLDatabase
             {
                 foreach (DataRow dr in dataTable.Rows)
                 {
-                    // Each entry carries a "dr: " prefix, so the strings cannot be passed as
-                    // instance names without trimming it.
-                    out_networkMSSQLServer.Add("dr: " + dr["Name"].ToString());
+                    // Each entry is the server name as SMO gives it, MACHINE or MACHINE\NAME.
+                    out_networkMSSQLServer.Add(dr["Name"].ToString());
                 }
             }
 

@@ -87,6 +87,11 @@ namespace ManageMSSQLDatabase
             {
                 if (flag)
                 {
+                    // A connection made before is closed rather than left open.
+                    if (this.srv != null)
+                    {
+                        this.DisconnectFromDatabaseInstance();
+                    }
                     this.conn = new ServerConnection(sqlInstance, login, password);
                     this.srv = new Microsoft.SqlServer.Management.Smo.Server(this.conn);
                     // Initialize performs the first query, so bad credentials surface here and are
@@ -115,6 +120,10 @@ namespace ManageMSSQLDatabase
             bool flag;
             try
             {
+                if (this.srv != null)
+                {
+                    this.DisconnectFromDatabaseInstance();
+                }
                 this.conn = new ServerConnection();
                 this.conn.ServerInstance = sqlInstance;
                 this.srv = new Microsoft.SqlServer.Management.Smo.Server(this.conn);
@@ -249,9 +258,12 @@ namespace ManageMSSQLDatabase
             }
             process.StandardInput.WriteLine("GO");
             process.StandardInput.Flush();
+            // Closing the input ends sqlcmd once it has run the batch.
+            process.StandardInput.Close();
             // Waits at most 3000 ms and ignores the exit code, so the outcome of the ALTER LOGIN
             // is not reported.
             process.WaitForExit(0xbb8);
+            process.Close();
         }
 
         private List<string> GetInstanceDatabases()
@@ -273,6 +285,9 @@ namespace ManageMSSQLDatabase
             int startIndex = instanceDatabaseName.LastIndexOf('\\');
             int num2 = 1;
             string str2 = str.Substring(startIndex + num2, instanceDatabaseName.Length - instanceDatabaseName.LastIndexOf('\\') - 1);
+            // Only an existing database is taken offline first and brought back online after a
+            // failure; under a new name the backup is restored straight away.
+            bool exists = Helper.CheckingIfDatabaseExists(this.srv, str2) != null;
             // Closing brackets are doubled so the name stays inside the bracketed identifier.
             str2 = str2.Replace("]", "]]");
             // Single quotes are doubled so the path stays inside the N'...' literal.
@@ -281,16 +296,22 @@ namespace ManageMSSQLDatabase
             {
                 // Taking the database offline with immediate rollback drops other sessions so the
                 // restore can get exclusive access.
-                this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET OFFLINE WITH ROLLBACK IMMEDIATE");
+                if (exists)
+                {
+                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET OFFLINE WITH ROLLBACK IMMEDIATE");
+                }
                 this.conn.ExecuteNonQuery("RESTORE DATABASE [" + str2 + "] FROM  DISK = N'" + path + "' WITH  FILE = 1,  NOUNLOAD,  STATS = 10");
                 this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET ONLINE");
                 flag = true;
             }
             catch (Exception exception)
             {
-                // The database is brought back online even when the restore fails; an error here
-                // is not caught and escapes the method.
-                this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET ONLINE");
+                // An existing database is brought back online even when the restore fails; an
+                // error here is not caught and escapes the method.
+                if (exists)
+                {
+                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET ONLINE");
+                }
                 MessageBox.Show(exception.ToString());
                 flag = false;
             }

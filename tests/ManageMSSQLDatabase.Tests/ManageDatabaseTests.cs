@@ -142,6 +142,9 @@ namespace ManageMSSQLDatabase.Tests
             Assert.True(manageDatabase.CreatingUser("user1", "Pwd-1"));
             Assert.True(manageDatabase.Restore(m_BackupFile, m_Server + @"\Db]1"));
             Assert.Null(DatabaseOnServer("Db]1").Users["user1"]);
+            // Under a name that does not exist yet, the backup becomes a new database.
+            Assert.True(manageDatabase.Restore(m_BackupFile, "Db2"));
+            Assert.NotNull(DatabaseOnServer("Db2"));
         }
 
         [Fact]
