@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using Independentsoft.Exchange;
-using helper = ZalvoRa.Services.Helper;
 using Message = Independentsoft.Exchange.Message;
 
 namespace ZalvoRa.Services
@@ -31,14 +30,14 @@ namespace ZalvoRa.Services
       set { m_CurrentServiceResult = value; }
     }
 
-    private List<Message> m_LastReceiveMessages;
+    private List<Message> m_LastReceivedMessages;
 
     public List<Message> LastReceivedMessages
     {
       // Reading this property before any query runs a full inbox fetch, which also stores the
       // result, so a first read can take a network round trip.
-      get { return m_LastReceiveMessages ?? GetAllInboxItems(); }
-      set { m_LastReceiveMessages = value; }
+      get { return m_LastReceivedMessages ?? GetAllInboxItems(); }
+      set { m_LastReceivedMessages = value; }
     }
 
     public ServiceResults.EwsServiceResult SendMail(string pSubject, string pBodyText, IEnumerable<string> pRecipientList)
@@ -315,7 +314,7 @@ namespace ZalvoRa.Services
     public List<Message> GetAllInboxItems()
     {
       IsLastOperationFinished = false;
-      LastReceivedMessages = helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox);
+      LastReceivedMessages = Helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;
@@ -340,7 +339,7 @@ namespace ZalvoRa.Services
     public List<Message> GetAllMessagesInFolder(StandardFolder pFolder)
     {
       IsLastOperationFinished = false;
-      LastReceivedMessages = helper.PagingHelper<Message>(EwsService, pFolder);
+      LastReceivedMessages = Helper.PagingHelper<Message>(EwsService, pFolder);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;
@@ -352,7 +351,7 @@ namespace ZalvoRa.Services
       // Besides the exact text, the name is also matched with its first letter upper- and
       // lower-cased, e.g. "anna" also finds "Anna". An empty name throws on pContactName[0], and a
       // message without a sender throws on t.Sender.
-      LastReceivedMessages = (helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox).Where(
+      LastReceivedMessages = (Helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox).Where(
         t =>
           t.Sender.Name.Contains(pContactName) || t.Sender.Name.Contains(char.ToUpper(pContactName[0]) + pContactName.Substring(1)) ||
           t.Sender.Name.Contains(char.ToLower(pContactName[0]) + pContactName.Substring(1)))).ToList();
@@ -365,7 +364,7 @@ namespace ZalvoRa.Services
     {
       IsLastOperationFinished = false;
       LastReceivedMessages =
-        (helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox).Where(t => t.Sender.EmailAddress.Equals(pEmailAddress))).ToList();
+        (Helper.PagingHelper<Message>(EwsService, StandardFolder.Inbox).Where(t => t.Sender.EmailAddress.Equals(pEmailAddress))).ToList();
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;
@@ -377,7 +376,7 @@ namespace ZalvoRa.Services
       // Unlike the sender filters, the subject match runs on the server and ignores case.
       var restriction = new Contains(ItemPropertyPath.Subject, pSubject, ContainmentMode.Substring,
         ContainmentComparison.IgnoreCase);
-      LastReceivedMessages = helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
+      LastReceivedMessages = Helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;
@@ -387,7 +386,7 @@ namespace ZalvoRa.Services
     {
       // Runs without touching the in-progress flag; the public callers set it around this call.
       var restriction = new IsGreaterThanOrEqualTo(MessagePropertyPath.ReceivedTime, pDate);
-      LastReceivedMessages = helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction).ToList();
+      LastReceivedMessages = Helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
 
       return LastReceivedMessages;
     }
@@ -435,7 +434,7 @@ namespace ZalvoRa.Services
     {
       IsLastOperationFinished = false;
       var restriction = new IsEqualTo(MessagePropertyPath.IsRead, false);
-      LastReceivedMessages = helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction).ToList();
+      LastReceivedMessages = Helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;
@@ -445,7 +444,7 @@ namespace ZalvoRa.Services
     {
       IsLastOperationFinished = false;
       var restriction = new IsEqualTo(ItemPropertyPath.HasAttachments, true);
-      LastReceivedMessages = helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
+      LastReceivedMessages = Helper.PagingHelperWithRestriction<Message>(EwsService, StandardFolder.Inbox, restriction);
       IsLastOperationFinished = true;
 
       return LastReceivedMessages;

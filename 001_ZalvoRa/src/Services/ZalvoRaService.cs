@@ -319,10 +319,7 @@ namespace ZalvoRa.Services
 
             try
             {
-                var service = new AutodiscoverService { 
-                    Credentials = new WebCredentials(Username, Password)
-                {
-                } };
+                var service = new AutodiscoverService { Credentials = new WebCredentials(Username, Password) };
 
                 // Get Supported Versions
                 GetUserSettingsResponse response = service.GetUserSettings(EmailAddress,
