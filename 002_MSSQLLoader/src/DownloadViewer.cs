@@ -83,7 +83,7 @@ namespace MSSQLLoader
 
 			m_DownloadPb = new ProgressBar();
 			m_DownloadPb.Location = new Point(12, downloadPanel.Height - 40);
-			m_DownloadPb.Name = "installingPB";
+			m_DownloadPb.Name = "downloadPB";
 			m_DownloadPb.Size = new Size(downloadPanel.Width - 24, 28);
 			downloadPanel.Controls.Add(m_DownloadPb);
 
@@ -175,16 +175,16 @@ namespace MSSQLLoader
 			{
 				if (m_UpdateCounter % cCounterSize == 0)
 				{
-					fileSizelbl.Text = string.Format("File size:");
-					durationlbl.Text = string.Format("Time left:");
+					fileSizelbl.Text = "File size:";
+					durationlbl.Text = "Time left:";
 
-					speedlbl.Text = string.Format("Transfer rate:");
-					receivedMBlbl.Text = string.Format("Downloaded:");
+					speedlbl.Text = "Transfer rate:";
+					receivedMBlbl.Text = "Downloaded:";
 
 					fileSizeValuelbl.Text = string.Format("{0} MB", pArgs.TotalMB);
-					durationValuelbl.Text = string.Format("{0}", formatterTime(pArgs.Duration));
+					durationValuelbl.Text = formatterTime(pArgs.Duration);
 
-					speedValuelbl.Text = string.Format("{0}", formatterSpeed(pArgs.Speed));
+					speedValuelbl.Text = formatterSpeed(pArgs.Speed);
 					receivedMBValuelbl.Text = string.Format("{0} MB ({1}%)", pArgs.ReceivedMB, m_DownloadPb.Value);
 				}
 
@@ -392,36 +392,36 @@ namespace MSSQLLoader
 			{
 				this.wizardDownload.NextTo(wizardPageFinish);
 
-				string msgResourceName = "";
+				string message = "";
 
 				switch (Loader.State)
 				{
 					case FailState.DownloadFailed:
-						msgResourceName = Properties.Resources.InstallResultDownloadFailed;
+						message = Properties.Resources.InstallResultDownloadFailed;
 						break;
 
 					case FailState.InstalationFailed:
-						msgResourceName = Properties.Resources.InstallResultInstallationFailed;
+						message = Properties.Resources.InstallResultInstallationFailed;
 						break;
 
 					case FailState.CreateDatabaseFailed:
-						msgResourceName = Properties.Resources.InstallResultDatabaseCreateFailed;
+						message = Properties.Resources.InstallResultDatabaseCreateFailed;
 						break;
 
 					case FailState.CreateUserFaild:
-						msgResourceName = Properties.Resources.InstallResultUserCreateFailed;
+						message = Properties.Resources.InstallResultUserCreateFailed;
 						break;
 
 					case FailState.WrongParameter:
-						msgResourceName = Properties.Resources.InstallResultWrongParam;
+						message = Properties.Resources.InstallResultWrongParam;
 						break;
 
 					case FailState.UninstalationFailed:
-						msgResourceName = Properties.Resources.InstallResultUninstallFailed;
+						message = Properties.Resources.InstallResultUninstallFailed;
 						break;
 				}
 
-				finishRichTextBox.Text = msgResourceName;
+				finishRichTextBox.Text = message;
 			}
 		}
 

@@ -14,7 +14,7 @@ namespace MSSQLLoader
 	/// </summary>
 	public class Installing
 	{
-		private readonly string m_TargetFile = Path.Combine(ControlSystem.GetTargetDirectory(), "MSSQLInstaller.exe");
+		private readonly string m_TargetFile = Path.Combine(ControlSystem.GetTargetDirectory(), cFileName);
 		private System.Diagnostics.Process m_Proc;
 		private Thread m_Thread;
 		private const string cFileName = "MSSQLInstaller.exe";
@@ -67,7 +67,7 @@ namespace MSSQLLoader
 			//Dem User mitteilen, dass die Installation gestartet wird
 
 			FileDownloader.OnProgressChanged(this, new MSSQLLoaderProgressChangedEventArgs(MSSQLLoaderState.Installing));
-			m_Proc = System.Diagnostics.Process.Start(StartNewProzess());
+			m_Proc = System.Diagnostics.Process.Start(CreateSetupStartInfo());
 			m_Proc.WaitForExit();
 			m_Proc.Close();
 
@@ -92,7 +92,7 @@ namespace MSSQLLoader
 				CreateUserAndDatabase();
 				return;
 			}
-			InstallatinComplete();
+			InstallationComplete();
 			
         }
 
@@ -114,11 +114,10 @@ namespace MSSQLLoader
 			ControlSystem.PerformNetShell(@"advfirewall firewall add rule name=""SQLBrowser"" dir=out action=allow protocol=UDP localport=1433");
 		}
 
-		private System.Diagnostics.ProcessStartInfo StartNewProzess()
+		private System.Diagnostics.ProcessStartInfo CreateSetupStartInfo()
 		{
-			var processStartInfo = new System.Diagnostics.ProcessStartInfo();
-            processStartInfo.FileName = m_TargetFile;
-			System.Diagnostics.ProcessStartInfo startInfo = processStartInfo;
+			var startInfo = new System.Diagnostics.ProcessStartInfo();
+			startInfo.FileName = m_TargetFile;
 
 			// Arguments starts out empty, and each flag ends with a space so the next one can be
 			// appended. /q runs fully silent, while /qs shows progress without asking for input.
@@ -222,10 +221,10 @@ namespace MSSQLLoader
 				CreateUserSuccess();
 				return;
 			}
-			CreateUserFaild();
+			CreateUserFailed();
 		}
 
-		private void CreateUserFaild()
+		private void CreateUserFailed()
 		{
 			m_ParentLoader.State = FailState.CreateUserFaild;
 			FileDownloader.OnProgressChanged(this, new MSSQLLoaderProgressChangedEventArgs(MSSQLLoaderState.Fail));
@@ -233,10 +232,10 @@ namespace MSSQLLoader
 
 		private void CreateUserSuccess()
 		{
-			InstallatinComplete();
+			InstallationComplete();
 		}
 
-		private void InstallatinComplete()
+		private void InstallationComplete()
 		{
 			m_ParentLoader.State = FailState.InstallationComplete;
 			FileDownloader.OnProgressChanged(this, new MSSQLLoaderProgressChangedEventArgs(MSSQLLoaderState.Done));

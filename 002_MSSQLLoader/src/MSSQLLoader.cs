@@ -105,7 +105,7 @@ namespace MSSQLLoader
 
       if (exeDoesNotExists)
       {
-        InatializeDownloader();
+        InitializeDownloader();
 
         DownloadFile();
       }
@@ -113,7 +113,7 @@ namespace MSSQLLoader
 
     }
 
-    private void InatializeDownloader()
+    private void InitializeDownloader()
     {
       try
       {

@@ -41,15 +41,14 @@ namespace MSSQLLoader
                 // directory.
                 string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string fileName = Path.Combine(directory, "SmartSerialMail.exe");
-                // 5 is FailState.WrongParameter, also returned when the user cancels the prompt
-                // below.
+                // WrongParameter is also returned when the user cancels the prompt below.
                 if (!File.Exists(fileName))
-                    return 5;
+                    return (int)FailState.WrongParameter;
                 // Das Programm wird gestartet
                 bool isSilent = CommandLineParser.ContainsParam("/silent");
                 if(isSilent == false)
                     if (MessageBox.Show(Properties.Resources.Program_Main_Would_you_like_to_start_the_installatition_unsing_the_default_values_, Properties.Resources.Program_Main_SmartSerialMail_MSSQL_Installer, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
-                        return 5;
+                        return (int)FailState.WrongParameter;
                 // With no action switch, everything uses built-in defaults and the GUI-less mode;
                 // "/silent" also skips the prompt.
                 return Install("SSM_INSTANCE", "SA_PASSWORD_PLACEHOLDER", "SSM_DB", "ssm_user", "DB_USER_PASSWORD_PLACEHOLDER", true, isSilent);
@@ -175,19 +174,19 @@ namespace MSSQLLoader
         {
             if (pSilent)
                 pNoGUI = true;
-            // An instance name is required; without one the result is 5, WrongParameter.
+            // An instance name is required; without one the result is WrongParameter.
             if (string.IsNullOrEmpty(pInstance))
             {
-                return 5;
+                return (int)FailState.WrongParameter;
             }
             else
             {
-                MSSQLLoader MSSQLLoader = new MSSQLLoader(pInstance, pNoGUI);
+                MSSQLLoader loader = new MSSQLLoader(pInstance, pNoGUI);
                 if (pSilent)
-                    MSSQLLoader.DoProcess();
+                    loader.DoProcess();
                 else
-                    Application.Run(new DownloadViewer(MSSQLLoader));
-                return (int)MSSQLLoader.State;
+                    Application.Run(new DownloadViewer(loader));
+                return (int)loader.State;
             }
         }
     }

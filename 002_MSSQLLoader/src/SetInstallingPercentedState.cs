@@ -15,7 +15,7 @@ namespace MSSQLLoader
     /// <summary>
     /// read-only string with the name of 64 bit setup process
     /// </summary>
-    private const String cSetup100NameSTring = "Setup100";
+    private const String cSetup100NameString = "Setup100";
 
     /// <summary>
     /// read-only string with the name of the downloaded exe file 
@@ -162,17 +162,15 @@ namespace MSSQLLoader
     /// <param name="pE">the EventArgs</param>
     private void CheckingTimerTick(Object pSender, EventArgs pE)
     {
-      State state = m_State;
-
-      if (state == State.Unpack)
+      if (m_State == State.Unpack)
       {
         CheckUnpack();
       }
-      else if (state == State.SetupStartAndCreateMicrosoftSQLServerFolder)
+      else if (m_State == State.SetupStartAndCreateMicrosoftSQLServerFolder)
       {
         CheckSetupStartAndCreateMicrosoftSQLServerFolder();
       }
-      else if (state == State.CreateInstanceAndCloseSetup)
+      else if (m_State == State.CreateInstanceAndCloseSetup)
       {
         CheckCreateInstanceAndCloseSetup();
       }
@@ -186,12 +184,12 @@ namespace MSSQLLoader
       Process[] setupProcessByName = Process.GetProcessesByName(cSetupNameString);
       Boolean taskRunning = !(setupProcessByName.Length == 0);
 
-      Process[] setup100ProcessByName = Process.GetProcessesByName(cSetup100NameSTring);
+      Process[] setup100ProcessByName = Process.GetProcessesByName(cSetup100NameString);
       Boolean taskExists = !(setup100ProcessByName.Length == 0);
 
       if (taskExists && taskRunning)
       {
-        SetValueAsPercent(22);
+        SetValueAsPercent((int)State.Unpack);
         m_State = State.SetupStartAndCreateMicrosoftSQLServerFolder;
       }
     }
@@ -207,7 +205,7 @@ namespace MSSQLLoader
 
       if (versionInstalled)
       {
-        SetValueAsPercent(75);
+        SetValueAsPercent((int)State.SetupStartAndCreateMicrosoftSQLServerFolder);
         m_State = State.CreateInstanceAndCloseSetup;
       }
     }
@@ -220,12 +218,12 @@ namespace MSSQLLoader
       Process[] setupProcessByName = Process.GetProcessesByName(cSetupNameString);
       Boolean taskRunning = !(setupProcessByName.Length == 0);
 
-      Process[] setup100ProcessByName = Process.GetProcessesByName(cSetup100NameSTring);
+      Process[] setup100ProcessByName = Process.GetProcessesByName(cSetup100NameString);
       Boolean taskExists = !(setup100ProcessByName.Length == 0);
 
       if (!taskExists && !taskRunning)
       {
-        SetValueAsPercent(95);
+        SetValueAsPercent((int)State.CreateInstanceAndCloseSetup);
         m_CheckingTimer.Stop();
       }
     }

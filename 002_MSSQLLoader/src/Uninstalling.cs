@@ -53,8 +53,7 @@ namespace MSSQLLoader
         
         public void StartUninstall()
         {
-            ProcessStartInfo info;
-            info = new ProcessStartInfo();
+            ProcessStartInfo info = new ProcessStartInfo();
 
             info.FileName = TargetFile;
 
