@@ -33,16 +33,14 @@ namespace LumisoftSendMail
         /// </summary>
         public int GetCertCunt()
         {
-            int num;
+            int count = 0;
 
-            num = 0;
-
-            foreach (X509Certificate2DataSourceAdapter c in m_CertList) {
-                if (c.SmimeSupported) {
-                    num++;
+            foreach (X509Certificate2DataSourceAdapter cert in m_CertList) {
+                if (cert.SmimeSupported) {
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         //
