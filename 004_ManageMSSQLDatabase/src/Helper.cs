@@ -97,25 +97,22 @@ namespace ManageMSSQLDatabase
         /// </summary>
         public static Microsoft.SqlServer.Management.Smo.Server ConnectingToSSQLServer(string serverName)
         {
-            string str = serverName;
-
             // Without a name SMO targets the default local instance.
-            return (str == null) ? new Microsoft.SqlServer.Management.Smo.Server() : new Microsoft.SqlServer.Management.Smo.Server(str);
+            return (serverName == null) ? new Microsoft.SqlServer.Management.Smo.Server() : new Microsoft.SqlServer.Management.Smo.Server(serverName);
 
         }
         public static Microsoft.SqlServer.Management.Smo.Database CheckingIfDatabaseExists(Microsoft.SqlServer.Management.Smo.Server server, string databaseName)
         {
-            Microsoft.SqlServer.Management.Smo.Server local = server;
             // A null server yields null, which EstablishDatabase treats as missing and then fails
             // on creation.
-            if (local == null) 
+            if (server == null) 
             { 
                 return null;
             }
-            if (local.Databases.Contains(databaseName))
+            if (server.Databases.Contains(databaseName))
             {
 
-                return local.Databases[databaseName];
+                return server.Databases[databaseName];
             }
 
             return null;

@@ -34,7 +34,7 @@ namespace ManageMSSQLDatabase
 
         public bool Backup(string fileNameWithPath, string instanceDatabaseName, bool Incremental)
         {
-            bool flag;
+            bool isBackedUp;
             Microsoft.SqlServer.Management.Smo.Backup backup = new Microsoft.SqlServer.Management.Smo.Backup();
             try
             {
@@ -58,7 +58,7 @@ namespace ManageMSSQLDatabase
                 backup.PercentCompleteNotification = 10;
                 backup.PercentComplete += new PercentCompleteEventHandler(this.ProgressEventHandler);
                 backup.SqlBackup(this.srv);
-                flag = true;
+                isBackedUp = true;
             }
             catch (Exception)
             {
@@ -70,22 +70,22 @@ namespace ManageMSSQLDatabase
                 // returns.
                 this.ProgressValue = 0;
             }
-            return flag;
+            return isBackedUp;
         }
 
         public bool ConnectWithMSSQLAuthentication(string sqlInstance, string login, string password)
         {
-            bool flag2;
-            bool flag = true;
+            bool isConnected;
+            bool argumentsGiven = true;
             // Any null or empty argument makes the method return false without touching the
             // existing connection.
             if ((string.IsNullOrEmpty(sqlInstance) || string.IsNullOrEmpty(login)) || string.IsNullOrEmpty(password))
             {
-                flag = false;
+                argumentsGiven = false;
             }
             try
             {
-                if (flag)
+                if (argumentsGiven)
                 {
                     // A connection made before is closed rather than left open.
                     if (this.srv != null)
@@ -98,26 +98,26 @@ namespace ManageMSSQLDatabase
                     // caught as a false result.
                     this.srv.Initialize();
                     this.conn.Connect();
-                    flag2 = this.conn.IsOpen;
+                    isConnected = this.conn.IsOpen;
                     // The open state is read before Cancel; later SMO calls reopen the connection
                     // as they need it.
                     this.conn.Cancel();
                 }
                 else
                 {
-                    flag2 = false;
+                    isConnected = false;
                 }
             }
             catch
             {
-                flag2 = false;
+                isConnected = false;
             }
-            return flag2;
+            return isConnected;
         }
 
         public bool ConnectWithWindowsAuthentication(string sqlInstance)
         {
-            bool flag;
+            bool isConnected;
             try
             {
                 if (this.srv != null)
@@ -129,19 +129,19 @@ namespace ManageMSSQLDatabase
                 this.srv = new Microsoft.SqlServer.Management.Smo.Server(this.conn);
                 this.srv.Initialize();
                 this.conn.Connect();
-                flag = this.conn.IsOpen;
+                isConnected = this.conn.IsOpen;
                 this.conn.Cancel();
             }
             catch (Exception)
             {
-                flag = false;
+                isConnected = false;
             }
-            return flag;
+            return isConnected;
         }
 
         public bool CreatingUser(string userName, string password)
         {
-            bool flag;
+            bool isUserCreated;
             try
             {
                 // An existing login of the same name is dropped along with its credentials and
@@ -149,9 +149,9 @@ namespace ManageMSSQLDatabase
                 Login login = this.srv.Logins[userName];
                 if (login != null)
                 {
-                    foreach (string str in login.EnumCredentials())
+                    foreach (string credentialName in login.EnumCredentials())
                     {
-                        login.DropCredential(str);
+                        login.DropCredential(credentialName);
                     }
                     login.Drop();
                 }
@@ -195,15 +195,14 @@ namespace ManageMSSQLDatabase
                 // so srv and conn no longer share a connection.
                 this.conn = new ServerConnection(name, userName, password);
                 this.conn.Connect();
-                bool isOpen = this.conn.IsOpen;
+                isUserCreated = this.conn.IsOpen;
                 this.conn.Cancel();
-                flag = isOpen;
             }
             catch (Exception)
             {
-                flag = false;
+                isUserCreated = false;
             }
-            return flag;
+            return isUserCreated;
         }
 
         public void DisconnectFromDatabaseInstance()
@@ -216,7 +215,7 @@ namespace ManageMSSQLDatabase
 
         public bool EstablishDatabase(string databaseName)
         {
-            bool flag;
+            bool isEstablished;
             try
             {
                 // An existing database is reused as is; only a missing one is created.
@@ -226,13 +225,13 @@ namespace ManageMSSQLDatabase
                     this.db = new Database(this.srv, databaseName);
                     this.db.Create();
                 }
-                flag = true;
+                isEstablished = true;
             }
             catch
             {
-                flag = false;
+                isEstablished = false;
             }
-            return flag;
+            return isEstablished;
         }
 
         public void HandleSaUser(string sqlInstance, bool enable)
@@ -262,7 +261,7 @@ namespace ManageMSSQLDatabase
             process.StandardInput.Close();
             // Waits at most 3000 ms and ignores the exit code, so the outcome of the ALTER LOGIN
             // is not reported.
-            process.WaitForExit(0xbb8);
+            process.WaitForExit(3000);
             process.Close();
         }
 
@@ -278,18 +277,16 @@ namespace ManageMSSQLDatabase
 
         public bool Restore(string fileNameWithPath, string instanceDatabaseName)
         {
-            bool flag;
-            string str = instanceDatabaseName;
+            bool isRestored;
             // Only the text after the last backslash is used as the database name; with no
             // backslash the index is -1 and the whole string is kept.
             int startIndex = instanceDatabaseName.LastIndexOf('\\');
-            int num2 = 1;
-            string str2 = str.Substring(startIndex + num2, instanceDatabaseName.Length - instanceDatabaseName.LastIndexOf('\\') - 1);
+            string databaseName = instanceDatabaseName.Substring(startIndex + 1, instanceDatabaseName.Length - startIndex - 1);
             // Only an existing database is taken offline first and brought back online after a
             // failure; under a new name the backup is restored straight away.
-            bool exists = Helper.CheckingIfDatabaseExists(this.srv, str2) != null;
+            bool exists = Helper.CheckingIfDatabaseExists(this.srv, databaseName) != null;
             // Closing brackets are doubled so the name stays inside the bracketed identifier.
-            str2 = str2.Replace("]", "]]");
+            databaseName = databaseName.Replace("]", "]]");
             // Single quotes are doubled so the path stays inside the N'...' literal.
             string path = (fileNameWithPath ?? string.Empty).Replace("'", "''");
             try
@@ -298,11 +295,11 @@ namespace ManageMSSQLDatabase
                 // restore can get exclusive access.
                 if (exists)
                 {
-                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET OFFLINE WITH ROLLBACK IMMEDIATE");
+                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + databaseName + "] SET OFFLINE WITH ROLLBACK IMMEDIATE");
                 }
-                this.conn.ExecuteNonQuery("RESTORE DATABASE [" + str2 + "] FROM  DISK = N'" + path + "' WITH  FILE = 1,  NOUNLOAD,  STATS = 10");
-                this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET ONLINE");
-                flag = true;
+                this.conn.ExecuteNonQuery("RESTORE DATABASE [" + databaseName + "] FROM  DISK = N'" + path + "' WITH  FILE = 1,  NOUNLOAD,  STATS = 10");
+                this.conn.ExecuteNonQuery("ALTER DATABASE [" + databaseName + "] SET ONLINE");
+                isRestored = true;
             }
             catch (Exception exception)
             {
@@ -310,16 +307,16 @@ namespace ManageMSSQLDatabase
                 // error here is not caught and escapes the method.
                 if (exists)
                 {
-                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + str2 + "] SET ONLINE");
+                    this.conn.ExecuteNonQuery("ALTER DATABASE [" + databaseName + "] SET ONLINE");
                 }
                 MessageBox.Show(exception.ToString());
-                flag = false;
+                isRestored = false;
             }
             finally
             {
                 this.ProgressValue = 0;
             }
-            return flag;
+            return isRestored;
         }
 
         public int ProgressValue
